@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Xunit;
 
@@ -36,7 +37,7 @@ namespace XmlMerger.Tests
 			info.RedirectStandardError = true;
 			using (Process process = Process.Start(info))
 			{
-				System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
+				Task<string> error = process.StandardError.ReadToEndAsync();
 				output = process.StandardOutput.ReadToEnd();
 				process.WaitForExit();
 				output += error.Result;
